@@ -64,9 +64,7 @@ namespace BExPrecConsoleWrapper
                 Thread.Sleep(500);
             }
 
-            // This calls Stop rather than OnStop, so the per-server DoStop and trace close are not
-            // run here.
-            pHost.Stop();
+            pHost.OnStop();
         }
 
     }
