@@ -94,10 +94,11 @@ namespace SAP.Connector
                 try
                 {
                     pClient = new TcpClient(pGatewayHost, GatewayPort());
-                    StreamWriter writer = new StreamWriter(pClient.GetStream());
+                    NetworkStream stream = pClient.GetStream();
+                    StreamWriter writer = new StreamWriter(stream);
                     writer.WriteLine(pProgramId);
                     writer.Flush();
-                    while (pClient.GetStream().ReadByte() >= 0)
+                    while (stream.ReadByte() >= 0)
                     {
                     }
                     throw new IOException("The gateway closed the connection.");
