@@ -44,14 +44,22 @@ namespace BExPrecConsoleWrapper.Tests
             info.EnvironmentVariables["TMPDIR"] = pFolder;
             using (Process program = Process.Start(info))
             {
-                for (int i = 0; iGateway != null && i < 5; i++)
-                    Assert.Equal("TESTPROG", new StreamReader(iGateway.AcceptTcpClient().GetStream()).ReadLine());
-                program.StandardInput.Write(iInput);
-                program.StandardInput.Flush();
-                string output = program.StandardOutput.ReadToEnd();
-                program.WaitForExit();
-                Assert.Equal(0, program.ExitCode);
-                return output;
+                try
+                {
+                    for (int i = 0; iGateway != null && i < 5; i++)
+                        Assert.Equal("TESTPROG", new StreamReader(iGateway.AcceptTcpClient().GetStream()).ReadLine());
+                    program.StandardInput.Write(iInput);
+                    program.StandardInput.Flush();
+                    string output = program.StandardOutput.ReadToEnd();
+                    program.WaitForExit();
+                    Assert.Equal(0, program.ExitCode);
+                    return output;
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                        program.Kill();
+                }
             }
         }
 
