@@ -41,7 +41,9 @@ namespace BExPrecConsoleWrapper
                                                 oRegKeyServer.GetValue("PROGID").ToString(),
                                                 oRegKeyServer.GetValue("GWHOST").ToString(),
                                                 oRegKeyServer.GetValue("GWSERVICE").ToString());
+                    oRegKeyServer.Close();
                 }
+                oRegKeyBase.Close();
                 BExTrace.WriteLine("All Instances initialized. Host started.");
                 BExTrace.WriteLine("");
                 pHost.Start();
@@ -54,17 +56,19 @@ namespace BExPrecConsoleWrapper
             // Reached even if startup failed, so the operator can still quit.
             input = "";
             
-            // Only the exact lowercase "quit" ends the loop, while SHOWEXCEL matches in any case.
-            while (String.CompareOrdinal(input, "quit") != 0){
+            // Only the exact lowercase "quit" or the end of input ends the loop, while SHOWEXCEL
+            // matches in any case.
+            while (input != null && String.CompareOrdinal(input, "quit") != 0){
                 input = Console.ReadLine();
-                if (String.Compare(input, "SHOWEXCEL", true) == 0) {
+                if (pHost != null && String.Compare(input, "SHOWEXCEL", true) == 0) {
                     foreach (BExPreCalcRFCServerImpl RfcServer in pHost.RfcServer)
                         RfcServer.ToggleVisibleState();
                 }
                 Thread.Sleep(500);
             }
 
-            pHost.OnStop();
+            if (pHost != null)
+                pHost.OnStop();
         }
 
     }
