@@ -61,8 +61,8 @@ namespace BExPrecConsoleWrapper
             while (input != null && String.CompareOrdinal(input, "quit") != 0){
                 input = Console.ReadLine();
                 if (pHost != null && String.Compare(input, "SHOWEXCEL", true) == 0) {
-                    foreach (BExPreCalcRFCServerImpl RfcServer in pHost.RfcServer)
-                        RfcServer.ToggleVisibleState();
+                    foreach (BExPreCalcRFCServerImpl rfcserver in pHost.RfcServer)
+                        rfcserver.ToggleVisibleState();
                 }
                 Thread.Sleep(500);
             }
